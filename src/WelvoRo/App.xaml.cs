@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace WelvoRo
+{
+    public partial class App : Application
+    {
+    }
+}
