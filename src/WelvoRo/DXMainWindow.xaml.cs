@@ -271,6 +271,16 @@ namespace WelvoRo
             thInsert.Start();
         }
 
+        /// <summary>   서버 소켓 생성 및 이벤트 등록  </summary>
+        private void SetServer()
+        {
+            socket = new EasySocketX.EasySocketXX();
+            socket.SPort = 1003;
+            socket.OnSConnect += socket_OnSConnect;
+            socket.OnSConnected += socket_OnSConnected;
+            socket.OnSDataReceiveString += socket_OnSDataReceiveString;
+        }
+
         /// <summary>   데이터베이스 삽입 쓰레드   </summary>
         private void Run()
         {
