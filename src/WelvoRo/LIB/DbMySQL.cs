@@ -108,14 +108,22 @@ namespace WelvoRo.LIB
         /// <returns></returns>
         public static object mDML(string qry, bool isTran = false, string TranName = "")
         {
+            return mDML(_mConString, qry, isTran);
+        }
+
+        /// <summary>
+        /// conString으로 접속하여 실행 (DbMySQLERP와 공용)
+        /// </summary>
+        internal static object mDML(string conString, string qry, bool isTran)
+        {
 			// With an empty connection string, the call returns null without touching the
 			// database, the same result as a failed call.
-			if (_mConString == "") return null;
+			if (conString == "") return null;
             try
             {
                 _mSqlErrorMsg = "";
                 MySqlConnection con = new MySqlConnection();
-                con.ConnectionString = _mConString;
+                con.ConnectionString = conString;
                 con.Open();
                 MySqlCommand cmd = new MySqlCommand(qry, con);
                 object result = null;
