@@ -45,10 +45,10 @@ namespace WelvoRo.LIB
         /// <returns></returns>
         public static DataSet mProcDS(eSP procedure, object ModelField, object CommonField, ref string strError, ref Nullable<int> TotalQuery)
         {
+            SqlConnection connection = new SqlConnection();
             try
             {
                 _mSqlErrorMsg = "";
-                SqlConnection connection = new SqlConnection();
                 connection.ConnectionString = _mConString;
                 connection.Open();
 
@@ -77,6 +77,7 @@ namespace WelvoRo.LIB
             {
                 strError = "Exception :" + ex.Message;
                 _mSqlErrorMsg = "Exception :" + ex.Message;
+                connection.Close();
                 return null;
             }
         }
