@@ -119,10 +119,10 @@ namespace WelvoRo.LIB
 			// With an empty connection string, the call returns null without touching the
 			// database, the same result as a failed call.
 			if (conString == "") return null;
+            MySqlConnection con = new MySqlConnection();
             try
             {
                 _mSqlErrorMsg = "";
-                MySqlConnection con = new MySqlConnection();
                 con.ConnectionString = conString;
                 con.Open();
                 MySqlCommand cmd = new MySqlCommand(qry, con);
@@ -156,8 +156,6 @@ namespace WelvoRo.LIB
                 {
                     result = cmd.ExecuteNonQuery();
                 }
-                // Close is skipped when an exception escapes, so the connection is left to be
-                // collected.
                 con.Close();
                 return result;
             }
@@ -169,6 +167,7 @@ namespace WelvoRo.LIB
                 // the error text only.
                 DXMainWindow.lp_errorlog.Write( ex.Message );
                 
+                con.Close();
                 return null;
             }
         }
@@ -181,10 +180,10 @@ namespace WelvoRo.LIB
         public static object mScalar(string qry)
         {
 			if (_mConString == "") return null;
+            MySqlConnection con = new MySqlConnection();
             try
             {
                 _mSqlErrorMsg = "";
-                MySqlConnection con = new MySqlConnection();
                 con.ConnectionString = _mConString;
                 con.Open();
                 MySqlCommand cmd = new MySqlCommand(qry, con);
@@ -197,6 +196,7 @@ namespace WelvoRo.LIB
             catch (Exception ex)
             {
                 _mSqlErrorMsg = ex.Message;
+                con.Close();
                 return null;
             }
         }
@@ -308,10 +308,10 @@ namespace WelvoRo.LIB
         public static DataSet mGetDS(string qry)
         {
 			if (_mConString == "") return null;
+            MySqlConnection con = new MySqlConnection();
             try
             {
                 _mSqlErrorMsg = "";
-                MySqlConnection con = new MySqlConnection();
                 con.ConnectionString = _mConString;
                 con.Open();
                 MySqlDataAdapter da = new MySqlDataAdapter(qry, con);
@@ -323,6 +323,7 @@ namespace WelvoRo.LIB
             catch (Exception ex)
             {
                 _mSqlErrorMsg = ex.Message;
+                con.Close();
                 return null;
             }
         }
@@ -353,13 +354,13 @@ namespace WelvoRo.LIB
         public static bool CallProcedure(string strCmd, object ModelField)
         {
 
+            MySqlConnection con = new MySqlConnection();
             try
             {
                 // Only MySqlException is caught. Other exceptions, and an empty connection string,
                 // propagate to the caller.
                 MySqlCommand cmd = new MySqlCommand();
 
-                MySqlConnection con = new MySqlConnection();
                 con.ConnectionString = _mConString;
                 
                 con.Open();
@@ -392,9 +393,9 @@ namespace WelvoRo.LIB
             }
             catch (MySqlException ex)
             {
-                // A database error shows a message box and returns false. The connection is not
-                // closed on this path.
+                // A database error shows a message box and returns false.
                 MessageBox.Show("Error " + ex.Number.ToString() + " has occurred : " + ex.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                con.Close();
                 return false;
             }
 
@@ -411,10 +412,10 @@ namespace WelvoRo.LIB
         public static System.Data.DataTable CallProcedureCount(string strCmd, object ModelField)
         {
 
+            MySqlConnection con = new MySqlConnection();
             try
             {
                 
-                MySqlConnection con = new MySqlConnection();
                 con.ConnectionString = _mConString;
                 con.Open();
                 MySqlDataAdapter adapter = new MySqlDataAdapter(strCmd, con);
@@ -438,6 +439,7 @@ namespace WelvoRo.LIB
             catch (MySqlException ex)
             {
                 MessageBox.Show("Error" + ex.Number.ToString() + "has occurred : " + ex.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                con.Close();
                 return null;
             }
             return null;
