@@ -18,21 +18,21 @@ namespace WelvoRo.LIB
 
             //날짜별로 폴더 생성
             {
-                // Now is read again on each use, so a write that crosses midnight can build the
-                // folders and the file name from different dates.
-                if (!Directory.Exists(filePath + @"\" + System.DateTime.Now.ToString("yyyy")))
+                // Now is read once, so the folders and the file name always take the same date.
+                DateTime now = DateTime.Now;
+                if (!Directory.Exists(filePath + @"\" + now.ToString("yyyy")))
                 {
-                    Directory.CreateDirectory(filePath + @"\" + System.DateTime.Now.ToString("yyyy"));
-                    Directory.CreateDirectory(filePath + @"\" + System.DateTime.Now.ToString("yyyy") + @"\" + System.DateTime.Now.ToString("MM"));
+                    Directory.CreateDirectory(filePath + @"\" + now.ToString("yyyy"));
+                    Directory.CreateDirectory(filePath + @"\" + now.ToString("yyyy") + @"\" + now.ToString("MM"));
                 }
                 else
                 {
-                    if (!Directory.Exists(filePath + @"\" + System.DateTime.Now.ToString("yyyy") + @"\" + System.DateTime.Now.ToString("MM")))
-                        Directory.CreateDirectory(filePath + @"\" + System.DateTime.Now.ToString("yyyy") + @"\" + System.DateTime.Now.ToString("MM"));
+                    if (!Directory.Exists(filePath + @"\" + now.ToString("yyyy") + @"\" + now.ToString("MM")))
+                        Directory.CreateDirectory(filePath + @"\" + now.ToString("yyyy") + @"\" + now.ToString("MM"));
                 }
 
                 string strFilePath;
-                strFilePath = filePath + @"\" + System.DateTime.Now.ToString("yyyy") + @"\" + System.DateTime.Now.ToString("MM") + @"\" + System.DateTime.Now.ToString("yyyy-MM-dd") + ".txt";
+                strFilePath = filePath + @"\" + now.ToString("yyyy") + @"\" + now.ToString("MM") + @"\" + now.ToString("yyyy-MM-dd") + ".txt";
                 // The true argument opens the file in append mode. Each call adds one line stamped
                 // with HH:mm:ss.
                 using (StreamWriter sw = new StreamWriter(strFilePath, true))
