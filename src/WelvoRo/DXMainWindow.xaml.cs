@@ -75,6 +75,7 @@ namespace WelvoRo
                 else
                 {
                     this.Close();
+                    return;
                 }
             }
 
@@ -198,6 +199,10 @@ namespace WelvoRo
                 btnStopServer.IsEnabled = false;
                 btnDisConnectAll.IsEnabled = false;
                 btnAsyncTime.IsEnabled = false;
+
+                // 서버 시작 시 새 쓰레드가 생성되므로 업로드 쓰레드도 중지
+                isRunning = false;
+                thInsert.Abort();
             };
 
             // 시간동기화 버튼 클릭 이벤트
@@ -300,8 +305,8 @@ namespace WelvoRo
 
                         DataTable dt = DbMySQL.mGetDT(queryLocal);
 
-                        // A failed read leaves the inner loop, which skips the 5-second wait and
-                        // falls through to the 3-second wait before the next pass.
+                        // A failed read leaves the inner loop after the 5-second wait in finally,
+                        // then waits 3 seconds more before the next pass.
                         if (dt == null) break;
 
                         List<PCOUNT> resultList = DbMySQL.mDT2List<PCOUNT>(dt);
@@ -384,8 +389,9 @@ namespace WelvoRo
                             }
                         }
                     }
-                    catch
+                    catch (Exception e)
                     {
+                        lp_errorlog.Write("Run() -> " + e.Message);
                     }
                     finally
                     {
