@@ -56,6 +56,7 @@ namespace WelvoRo
         int[] arrSignal = new int[3]; // 0 - 녹색, 1 - 황색, 2 - 적색
 
         private string _recvPacket = string.Empty;  // 수신 패킷을 저장할 변수
+        private Dictionary<string, string> _recvPackets = new Dictionary<string, string>();  // 클라이언트(DataID)별 수신 패킷
 
         // ============================================================================================================
         // ===== 생      성      자 ==========================================================================================
@@ -769,15 +770,15 @@ namespace WelvoRo
         {
             try
             {
+                _recvPackets.TryGetValue(DataID, out _recvPacket);
                 for (int i = 0; i < DataSize; i++)
                 {
                     if (DataString[i] == '$')
                     {
                         _recvPacket = string.Empty;
                         // Each '$' discards any partial packet and starts a new one, so a frame is
-                        // the text from the last '$' up to the next '#'. The buffer is one field
-                        // shared by all clients, so chunks from different machines can mix inside
-                        // one frame.
+                        // the text from the last '$' up to the next '#'. Each client (DataID) keeps
+                        // its own partial packet between receive events.
                         _recvPacket += DataString[i];
                     }
                     else if (DataString[i] == '#')
@@ -789,7 +790,7 @@ namespace WelvoRo
                         // Frames whose second character is 'G' are logged and written to file but
                         // never parsed or stored.
                         if (_recvPacket.Substring(1, 1) == "G")
-                            return;
+                            continue;
                         PacketHeader ph = new PacketHeader();
                         ph.strCmd = _recvPacket.Substring(1, 3);
 
@@ -813,7 +814,7 @@ namespace WelvoRo
                             ph.strPointNum = _recvPacket.Substring(4, 2);
 
                             // 단일건 메세지 발송시 Active 값이 L로 들어오면 패스 (중복 방지)
-                            if (ph.strActive == "L") return;
+                            if (ph.strActive == "L") continue;
 
                             int pointNum = int.Parse(ph.strPointNum);
                             PCOUNT packet = new PCOUNT();
@@ -919,15 +920,15 @@ namespace WelvoRo
                                                     packet.Q78IP);
 
                                 List<PCOUNT> prevLamp = DbMySQL.mGetList<PCOUNT>(queryLocalSel);
-                                if (prevLamp == null) return;
+                                if (prevLamp == null) continue;
 
                                 if (prevLamp.Count > 0)
                                 {
                                     // The check only compares the one lamp that this packet turns
                                     // on. A packet for a different lamp is always stored.
-                                    if (prevLamp[0].LAMP_G == 1 && pointNum == 1) return;
-                                    if (prevLamp[0].LAMP_Y == 1 && pointNum == 2) return;
-                                    if (prevLamp[0].LAMP_R == 1 && pointNum == 3) return;
+                                    if (prevLamp[0].LAMP_G == 1 && pointNum == 1) continue;
+                                    if (prevLamp[0].LAMP_Y == 1 && pointNum == 2) continue;
+                                    if (prevLamp[0].LAMP_R == 1 && pointNum == 3) continue;
                                 }
 
 
@@ -994,6 +995,10 @@ namespace WelvoRo
             catch (Exception e)
             {
                 lp_errorlog.Write("socket_OnSDataReceiveString() -> " + e.Message);
+            }
+            finally
+            {
+                _recvPackets[DataID] = _recvPacket;
             }
         }
         // ============================================================================================================
