@@ -542,9 +542,9 @@ namespace WelvoRo
                 int n = 0;
                 while (n < ucIpList.Count)
                 {
+                    Socket clientSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
                     try
                     {
-                        Socket clientSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
                         clientSocket.ReceiveTimeout = 2000;
                         clientSocket.Connect(ucIpList[n].lbIP.Content.ToString(), 1004);
 
@@ -610,6 +610,10 @@ namespace WelvoRo
                     {
                         lp_errorlog.Write("Async Fail (1) -> " + e.Message);
                     }
+                    finally
+                    {
+                        clientSocket.Close();
+                    }
                     n++;
                 }
                 bReset = false;
@@ -664,9 +668,9 @@ namespace WelvoRo
                 // On connect, the controller's lamp state is read back over a separate connection
                 // to port 1004 and stored, unless the same lamp is already on in the latest lamp
                 // row.
+                Socket clientSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
                 try
                 {
-                    Socket clientSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
                     clientSocket.ReceiveTimeout = 2000;
                     clientSocket.Connect(id, 1004);
 
@@ -746,6 +750,10 @@ namespace WelvoRo
                 catch (Exception e)
                 {
                     lp_errorlog.Write("Async Fail(2) -> " + e.Message);
+                }
+                finally
+                {
+                    clientSocket.Close();
                 }
             }
             catch (Exception e)
