@@ -87,7 +87,7 @@ namespace WelvoRo
             // The first address in the list is shown in the caption. On a machine with several
             // addresses, this one may not be the one the controllers connect to.
             IPHostEntry ipEntry = Dns.GetHostByName(strHostName);
-            ((LayoutPanel)captionIP).Caption = "제어관리 [" + ipEntry.AddressList[0].ToString() + "]";
+            captionIP.Caption = "제어관리 [" + ipEntry.AddressList[0].ToString() + "]";
 
             // Client IP 목록
             _sp.Orientation = Orientation.Vertical;

@@ -17,7 +17,7 @@ namespace WelvoRo.LIB
                 Nullable<int> TotalQuery = 0;
                 string strError = string.Empty;
                 Common oCommon = new Common();
-                DataTable dt = DbMsSQL.mProcDT(esp, item, (object)oCommon, ref strError, ref TotalQuery);
+                DataTable dt = DbMsSQL.mProcDT(esp, item, oCommon, ref strError, ref TotalQuery);
 
                 // A non-empty @sVal output counts as failure. The result is 1 on success and 0 on
                 // failure, and failures are logged.

@@ -338,7 +338,7 @@ namespace WelvoRo.LIB
         {
             // Null is returned when there is no connection string, when the query fails, or when
             // no result table exists. Only the first table is kept.
-            dynamic ds = mGetDS(qry);
+            DataSet ds = mGetDS(qry);
             if (ds == null) return null;
             if (ds.Tables.Count == 0) return null;
             return ds.Tables[0];
