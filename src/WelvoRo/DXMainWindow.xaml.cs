@@ -212,7 +212,7 @@ namespace WelvoRo
                 // The time-sync message is "$011", three spaces, a 14-digit local timestamp, two
                 // spaces and then "#". The return value is the number of clients that were sent
                 // the message.
-                int tot = socket.SBrodcastMsg($"${"011"}   {DateTime.Now:yyyyMMddHHmmss}  #");
+                int tot = socket.SBrodcastMsg($"$011   {DateTime.Now:yyyyMMddHHmmss}  #");
                 lp_systemlog.Write("Client Async Complete! (" + tot + "/" + socket.SConnectedCount + ")");
             };
 
@@ -300,7 +300,7 @@ namespace WelvoRo
                     {
                         // 사이클타임이 없는 생산 데이터 -> 무효
                         var txProductQuery = String.Format(@"UPDATE q63tmd_tmp SET uploaded = 2 WHERE CYCLE_TIME = '00:00:00' AND uploaded = 0 AND ITEM_COUNT = 1");
-                        var resultValue = DbMySQL.mDML(txProductQuery);
+                        DbMySQL.mDML(txProductQuery);
 
                         var queryLocal = String.Format(@"SELECT * FROM q63tmd_tmp WHERE UPLOADED = 0 OR UPLOADED = 2 ORDER BY REC_NO");
 
@@ -384,7 +384,7 @@ namespace WelvoRo
                                     var queryLocalUpdate = String.Format(@"UPDATE q63tmd_tmp SET UPLOADED = 2 WHERE REC_NO = {0}"
                                         , resultList[i].REC_NO);
 
-                                    var resultLocaUpload = DbMySQL.mDML(queryLocalUpdate);
+                                    DbMySQL.mDML(queryLocalUpdate);
                                     break;
                                 }
                             }
@@ -434,7 +434,7 @@ namespace WelvoRo
             Env.GetEnv("TIMESYNC", "ISSYNC", sb);
             // Only the exact text "1" turns syncing on. Any other value, including an empty one,
             // leaves it off.
-            cbIsSync.IsChecked = sb.ToString() == "1" ? true : false;
+            cbIsSync.IsChecked = sb.ToString() == "1";
             Env.GetEnv("TIMESYNC", "SYNCTIME", sb);
             cbSyncTime.Text = sb.ToString();
             #endregion
@@ -516,7 +516,7 @@ namespace WelvoRo
                                 ucIpList[i].lbCount.Content = "0";
                             }
                         }
-                        int tot = socket.SBrodcastMsg($"${"011"}   {DateTime.Now:yyyyMMddHHmmss}  #");
+                        int tot = socket.SBrodcastMsg($"$011   {DateTime.Now:yyyyMMddHHmmss}  #");
                         lp_systemlog.Write("Client Async Complete! (" + tot + "/" + socket.SConnectedCount + ")");
                     }
                 };
@@ -549,8 +549,7 @@ namespace WelvoRo
                         clientSocket.Connect(ucIpList[n].lbIP.Content.ToString(), 1004);
 
                         string sendMsg = "$status" + "#";
-                        byte[] SendBytes = new byte[sendMsg.Length];
-                        SendBytes = Encoding.Default.GetBytes(sendMsg);
+                        byte[] SendBytes = Encoding.Default.GetBytes(sendMsg);
 
                         clientSocket.Send(SendBytes);
 
@@ -675,8 +674,7 @@ namespace WelvoRo
                     clientSocket.Connect(id, 1004);
 
                     string sendMsg = "$status" + "#";
-                    byte[] SendBytes = new byte[sendMsg.Length];
-                    SendBytes = Encoding.Default.GetBytes(sendMsg);
+                    byte[] SendBytes = Encoding.Default.GetBytes(sendMsg);
 
                     clientSocket.Send(SendBytes);
 
@@ -768,7 +766,7 @@ namespace WelvoRo
             SaveDataID = PeerIP + "(" + PeerPort + ")";
             lp_systemlog.Write("[" + SaveDataID + "] Client Connected!");
 
-            int tot = socket.SBrodcastMsg($"${"011"}   {DateTime.Now:yyyyMMddHHmmss}  #");
+            int tot = socket.SBrodcastMsg($"$011   {DateTime.Now:yyyyMMddHHmmss}  #");
             // The "+1" counts the client that is still connecting, which the socket component does
             // not include in its totals yet.
             lp_systemlog.Write("Client Async Complete! (" + (tot + 1) + "/" + (socket.SConnectedCount + 1) + ")");
@@ -805,14 +803,14 @@ namespace WelvoRo
                         if (ph.strCmd == "010")
                         {
                             // DATE TIME SYNC
-                            string sendMsg = $"${ "011"}   {DateTime.Now:yyyyMMddHHmmss}  #";
+                            string sendMsg = $"$011   {DateTime.Now:yyyyMMddHHmmss}  #";
 
                             socket.SSendString(DataID, sendMsg);
                         }
                         else if (ph.strCmd == "020")
                         {
                             // HEART BEAT
-                            string sendMsg = $"${ "021"}                   #";
+                            string sendMsg = "$021                   #";
                             socket.SSendString(DataID, sendMsg);
                         }
                         else if (ph.strCmd == "100")
@@ -835,15 +833,12 @@ namespace WelvoRo
                             {
                                 case 1:
                                     packet.LAMP_G = 1;
-                                    pointNum = 1;
                                     break;
                                 case 2:
                                     packet.LAMP_Y = 1;
-                                    pointNum = 2;
                                     break;
                                 case 3:
                                     packet.LAMP_R = 1;
-                                    pointNum = 3;
                                     break;
                                 case 4:
                                     packet.ITEM_COUNT = 1;

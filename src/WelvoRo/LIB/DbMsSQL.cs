@@ -60,7 +60,7 @@ namespace WelvoRo.LIB
                     adapter.SelectCommand.Parameters.Add(para);
 
                 DataSet ds = new DataSet();
-                int i = adapter.Fill(ds);
+                adapter.Fill(ds);
 
                 // Every procedure called must declare @sVal and @TotalQuery outputs. Otherwise an
                 // exception is raised here, and strError becomes "Exception :" plus the message.
