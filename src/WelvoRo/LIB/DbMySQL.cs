@@ -370,22 +370,22 @@ namespace WelvoRo.LIB
                 cmd.CommandText = strCmd;
 
                 List<MySqlParameter> lstPara = setProcParam(ModelField);
-                string sppra = string.Empty;
+                string paraName = string.Empty;
 
                 foreach (MySqlParameter para in lstPara)
                 {
-                    sppra = para.ParameterName;
+                    paraName = para.ParameterName;
 
                     // These two names get an explicit DbType. All other parameters take the type
                     // inferred from their value.
-                    if (sppra == "$p_wrk_dt")
+                    if (paraName == "$p_wrk_dt")
                         para.DbType = DbType.Date;
-                    else if (sppra == "$p_worker_cnt")
+                    else if (paraName == "$p_worker_cnt")
                         para.DbType = DbType.Int32;
 
 
                     cmd.Parameters.Add(para);
-                    sppra = string.Empty;
+                    paraName = string.Empty;
                 }
 
                 cmd.ExecuteNonQuery();
@@ -426,7 +426,7 @@ namespace WelvoRo.LIB
                     adapter.SelectCommand.Parameters.Add(para);
 
                 DataSet ds = new DataSet();
-                int i = adapter.Fill(ds);
+                adapter.Fill(ds);
                 
                 con.Close();
 
